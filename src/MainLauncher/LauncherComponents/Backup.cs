@@ -1,0 +1,76 @@
+using System;
+using System.IO;
+
+namespace MainLauncher.LauncherComponents
+{
+    public static class Backup
+    {
+        private const string _backupName = "Backup";
+        public static DirectoryInfo BackupFolder => GetBuckupFolder();
+
+        public static void ClearAll()
+        {
+            foreach (var file in BackupFolder.GetFiles())
+            {
+                File.Delete(file.FullName);
+            }
+        }
+
+        /// <summary>
+        /// Удаляет данные файла из папки BackUp
+        /// </summary>
+        public static void Clear(string fileName)
+        {
+            var newPath = Path.Combine(BackupFolder.FullName, fileName);
+            File.Delete(newPath);
+        }
+
+        /// <summary>
+        /// Копирует переданный файл в папку с бекапами
+        /// </summary>
+        /// <param name="file">Файл, который нужно скопировать</param>
+        public static void Copy(FileInfo file)
+        {
+            var newPath = Path.Combine(BackupFolder.FullName, file.Name);
+            File.Delete(newPath);
+            File.Copy(file.FullName, newPath);
+        }
+        /// <summary>
+        /// Перемещает переданный файл в папку с бекапами
+        /// </summary>
+        /// <param name="file">Файл, который нужно переместить</param>
+        public static void Move(FileInfo file)
+        {
+            var tempPath = Path.Combine(BackupFolder.FullName, file.Name);
+            File.Move(file.FullName, tempPath);
+        }
+
+        /// <summary>
+        /// Перемещает файл из папки с бэкапами в основную папку
+        /// </summary>
+        /// <param name="fileName">Имя файла, который нужно достать из бекапов</param>
+        public static void Restore(string fileName)
+        {
+            var tempPath = Path.Combine(BackupFolder.FullName, fileName);
+            var currentDirectory = Environment.CurrentDirectory;
+
+            File.Move(tempPath, Path.Combine(currentDirectory, fileName));
+        }
+
+
+
+        private static DirectoryInfo GetBuckupFolder()
+        {
+            var tempPathString = Path.Combine(Environment.CurrentDirectory, _backupName);
+            var buckupDirectory = new DirectoryInfo(tempPathString);
+
+            if (!buckupDirectory.Exists)
+            {
+                buckupDirectory.Create();
+                buckupDirectory = new DirectoryInfo(tempPathString);
+            }
+
+            return buckupDirectory;
+        }
+    }
+}
