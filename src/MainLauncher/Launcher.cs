@@ -78,7 +78,7 @@ namespace MainLauncher
             
             if (oldSCoreFile != null && oldSCoreFile.Exists)
             {
-                File.Delete(oldSCoreFile.FullName);
+                LauncherComponents.Backup.Move(oldSCoreFile);
             }
 
             var newSCoreFile = new FileInfo(Path.Combine(dataDirectory.FullName, _sorterCoreProductName + ".exe"));
@@ -87,6 +87,11 @@ namespace MainLauncher
 
             if (!success)
             {
+                if (oldSCoreFile != null)
+                {
+                    File.Move(Path.Combine(LauncherComponents.Backup.BackupFolder.FullName, oldSCoreFile.Name), oldSCoreFile.FullName);
+                }
+
                 if (MessageBox.Show("Failed to update SSCore automatically, do you want to download manually?", "Error", MessageBoxButton.YesNo, MessageBoxImage.Error) == MessageBoxResult.Yes)
                 {
                     Process.Start(_sorterExeUrl);
@@ -131,7 +136,7 @@ namespace MainLauncher
 
             if (!file.Exists)
             {
-                file.Create();
+                file.Create().Dispose();
             }
 
             File.SetAttributes(file.FullName, FileAttributes.Hidden);
@@ -160,6 +165,11 @@ namespace MainLauncher
 
         private static FileInfo GetExeFile(string directoryPath, string productName)
         {
+            if (!Directory.Exists(directoryPath))
+            {
+                return null;
+            }
+
             foreach (var file in Directory.GetFiles(directoryPath))
             {
                 if (FileVersionInfo.GetVersionInfo(file).ProductName == productName)

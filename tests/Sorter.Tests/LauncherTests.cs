@@ -22,6 +22,11 @@ namespace Sorter.Tests
         [Fact]
         public void CurrentSSCoreVersionIsTheInstalledOnesOrNull()
         {
+            // A first run: no Data folder yet.
+            Environment.CurrentDirectory = _data;
+            Assert.Null(Launcher.CurrentSSCoreVersion());
+
+            Environment.CurrentDirectory = Folder;
             Assert.Null(Launcher.CurrentSSCoreVersion());
 
             InstallSSCore();
