@@ -6,7 +6,7 @@ namespace MainLauncher.LauncherComponents
     public static class Backup
     {
         private const string _backupName = "Backup";
-        public static DirectoryInfo BackupFolder => GetBuckupFolder();
+        public static DirectoryInfo BackupFolder => GetBackupFolder();
 
         public static void ClearAll()
         {
@@ -41,8 +41,8 @@ namespace MainLauncher.LauncherComponents
         /// <param name="file">Файл, который нужно переместить</param>
         public static void Move(FileInfo file)
         {
-            var tempPath = Path.Combine(BackupFolder.FullName, file.Name);
-            File.Move(file.FullName, tempPath);
+            var backupPath = Path.Combine(BackupFolder.FullName, file.Name);
+            File.Move(file.FullName, backupPath);
         }
 
         /// <summary>
@@ -51,26 +51,26 @@ namespace MainLauncher.LauncherComponents
         /// <param name="fileName">Имя файла, который нужно достать из бекапов</param>
         public static void Restore(string fileName)
         {
-            var tempPath = Path.Combine(BackupFolder.FullName, fileName);
+            var backupPath = Path.Combine(BackupFolder.FullName, fileName);
             var currentDirectory = Environment.CurrentDirectory;
 
-            File.Move(tempPath, Path.Combine(currentDirectory, fileName));
+            File.Move(backupPath, Path.Combine(currentDirectory, fileName));
         }
 
 
 
-        private static DirectoryInfo GetBuckupFolder()
+        private static DirectoryInfo GetBackupFolder()
         {
-            var tempPathString = Path.Combine(Environment.CurrentDirectory, _backupName);
-            var buckupDirectory = new DirectoryInfo(tempPathString);
+            var backupFolderPath = Path.Combine(Environment.CurrentDirectory, _backupName);
+            var backupDirectory = new DirectoryInfo(backupFolderPath);
 
-            if (!buckupDirectory.Exists)
+            if (!backupDirectory.Exists)
             {
-                buckupDirectory.Create();
-                buckupDirectory = new DirectoryInfo(tempPathString);
+                backupDirectory.Create();
+                backupDirectory = new DirectoryInfo(backupFolderPath);
             }
 
-            return buckupDirectory;
+            return backupDirectory;
         }
     }
 }
