@@ -52,13 +52,13 @@ namespace MainLauncher
 
             var dafContent = new DafContent(DafEncoding.Light.DecodingToString(DafEncoding.ToBytes(doc.Load(_versionsFileUrl).DocumentNode.SelectSingleNode(@"//*[@id='LC1']").InnerText), Encoding.Unicode));
             
-            var laucherVersString = dafContent.GetByName("SSLaucher").GetStringValue();
+            var launcherVersString = dafContent.GetByName("SSLaucher").GetStringValue();
             var sorterVersString = dafContent.GetByName("SSCore").GetStringValue();
 
-            var laucherVersion = new Version(laucherVersString);
+            var launcherVersion = new Version(launcherVersString);
             var sorterVersion = new Version(sorterVersString);
 
-            return (laucherVersion, sorterVersion);
+            return (launcherVersion, sorterVersion);
         }
     }
 }

@@ -174,14 +174,14 @@ namespace MainLauncher
             {
                 if (FileVersionInfo.GetVersionInfo(file).ProductName == productName)
                 {
-                    var foundedFile = new FileInfo(file);
+                    var foundFile = new FileInfo(file);
 
-                    if (!foundedFile.Exists)
+                    if (!foundFile.Exists)
                     {
                         throw new Exception("Не удалось найти файл: " + file);
                     }
 
-                    return foundedFile;
+                    return foundFile;
                 }
             }
 

@@ -32,7 +32,7 @@ namespace MainLauncher
             // узнаём версии
             _versions = Downloader.GetFileVersions();
             // Запускаем установку (если нужно), или просто запускаем блокировщик и закрываемся
-            LaucherStart();
+            LauncherStart();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -40,7 +40,7 @@ namespace MainLauncher
             StartBar();
         }
 
-        private void LaucherStart()
+        private void LauncherStart()
         {
             LauncherComponents.Backup.ClearAll();
 
