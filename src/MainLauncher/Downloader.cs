@@ -48,9 +48,9 @@ namespace MainLauncher
 
         public static (Version launcherVersion, Version sorterCoreVersion) GetFileVersions()
         {
-            var doc = new HtmlWeb();
+            var htmlWeb = new HtmlWeb();
 
-            var dafContent = new DafContent(DafEncoding.Light.DecodingToString(DafEncoding.ToBytes(doc.Load(_versionsFileUrl).DocumentNode.SelectSingleNode(@"//*[@id='LC1']").InnerText), Encoding.Unicode));
+            var dafContent = new DafContent(DafEncoding.Light.DecodingToString(DafEncoding.ToBytes(htmlWeb.Load(_versionsFileUrl).DocumentNode.SelectSingleNode(@"//*[@id='LC1']").InnerText), Encoding.Unicode));
             
             var launcherVersString = dafContent.GetByName("SSLaucher").GetStringValue();
             var sorterVersString = dafContent.GetByName("SSCore").GetStringValue();
