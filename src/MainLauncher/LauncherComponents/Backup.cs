@@ -52,9 +52,8 @@ namespace MainLauncher.LauncherComponents
         public static void Restore(string fileName)
         {
             var backupPath = Path.Combine(BackupFolder.FullName, fileName);
-            var currentDirectory = Environment.CurrentDirectory;
 
-            File.Move(backupPath, Path.Combine(currentDirectory, fileName));
+            File.Move(backupPath, Path.Combine(Environment.CurrentDirectory, fileName));
         }
 
 
