@@ -4,7 +4,6 @@ using System.Text;
 using System.IO;
 using HtmlAgilityPack;
 using DafEntity.DataFile;
-using System.Windows;
 using DafEncoding = DafEntity.DafCoder.Encoding;
 
 namespace MainLauncher

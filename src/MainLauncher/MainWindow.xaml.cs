@@ -1,11 +1,6 @@
 using System;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Media;
-
-
-using System.IO.Compression;
 using System.Threading.Tasks;
 using System.Reflection;
 
